@@ -144,7 +144,7 @@ namespace LYNCClient
         {
             // Appending fails if the ELVAVEL_UC_Device_Manager folder does not exist, since it is
             // never created here.
-            String fileName = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\FLX_UC_Device_Manager\" + "Lync.log";
+            String fileName = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\ELVAVEL_UC_Device_Manager\" + "Lync.log";
 
             File.AppendAllText(fileName,
                         System.DateTime.Now.ToString() + " " + log + System.Environment.NewLine);

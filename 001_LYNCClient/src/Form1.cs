@@ -112,11 +112,9 @@ namespace LYNCClient
                 Close();
                 return;
             }
-            // The read thread starts before the handlers are attached, so a command arriving in
-            // that gap raises no handler here.
-            _communicator.startReadThread();
             _communicator.OnReceivedCommandFromServer += new Communicator.ReceivedCommandFromServer(onReceiveCommandFromServer);
             _communicator.OnServerDisconnected += new Communicator.ServerDisconnected(onServerDisconnected);
+            _communicator.startReadThread();
 
             Process p = _communicator.IsIMRunning();
             if (p == null)
@@ -386,9 +384,10 @@ namespace LYNCClient
 
         private void startCheckIMThread()
         {
-            // The polling thread is a foreground thread, so it keeps the process alive until it
-            // finds the client.
+            // The polling thread is a background thread, so it does not keep the process alive
+            // once the server has closed the pipes.
             Thread t = new Thread(new ParameterizedThreadStart(CheckIMThread));
+            t.IsBackground = true;
             t.Start();
         }
 

@@ -23,6 +23,29 @@ namespace SkypeClient
             InitializeComponent();
         }
 
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            // Without a channel to the CTI application there is nothing to report to, so the helper
+            // closes at once.
+            if (!_communicator.createChannel())
+            {
+                MessageBox.Show("Please start server program first.");
+                Close();
+                return;
+            }
+            _communicator.OnReceivedCommandFromServer += new Communicator.ReceivedCommandFromServer(onReceiveCommandFromServer);
+            _communicator.OnServerDisconnected += new Communicator.ServerDisconnected(onServerDisconnected);
+            _communicator.startReadThread();
+
+            _skype = new Skype();
+            ((_ISkypeEvents_Event)_skype).AttachmentStatus += new _ISkypeEvents_AttachmentStatusEventHandler(Skype_AttachmentStatus);
+            ((_ISkypeEvents_Event)_skype).CallStatus += new _ISkypeEvents_CallStatusEventHandler(skype_CallStatus);
+            ((_ISkypeEvents_Event)_skype).Mute += new _ISkypeEvents_MuteEventHandler(skype_MuteChanged);
+            ((_ISkypeEvents_Event)_skype).Reply += new _ISkypeEvents_ReplyEventHandler(skype_Command);
+
+            startCheckIMThread();
+        }
+
         private void Skype_AttachmentStatus(TAttachmentStatus status)
         {
             // Skype is not available: wait until it can be attached

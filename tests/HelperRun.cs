@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using Xunit;
+
+// The helpers' pipe names and the call clients' process names are machine-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace UCClients.Tests
+{
+    /// <summary>
+    /// One helper started as its users start it (mono, MONO_IOMAP=all, on the test's X display), with the
+    /// test as the management application on its pipes and as the other side of the calls on its
+    /// standard input, and a process of the call client's name made from a copy of /bin/sleep.
+    /// </summary>
+    public sealed class HelperRun : IDisposable
+    {
+        private static readonly TimeSpan Limit = TimeSpan.FromSeconds(20);
+        private readonly string _home = Path.Combine(Path.GetTempPath(), "uc-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _imName;
+        private readonly NamedPipeServerStream _toHelper;
+        private readonly NamedPipeServerStream _fromHelper;
+        private readonly BlockingCollection<string> _status = new BlockingCollection<string>();
+        private readonly BlockingCollection<string> _printed = new BlockingCollection<string>();
+        private Process _im;
+
+        public readonly Process Helper;
+        /// <summary>Every status line taken so far, in order.</summary>
+        public readonly List<string> Seen = new List<string>();
+
+        public HelperRun(string exe, string imName, string readPipe, string writePipe, bool imRunning = true, bool suppressedUI = false)
+        {
+            _imName = imName;
+            Directory.CreateDirectory(LogFolder);
+            if (imRunning)
+            {
+                StartIM();
+            }
+            if (readPipe != null)
+            {
+                _toHelper = new NamedPipeServerStream(readPipe);
+                _fromHelper = new NamedPipeServerStream(writePipe);
+            }
+
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["XDG_DATA_HOME"] = _home;
+            start.EnvironmentVariables["LYNC_UI_SUPPRESSION"] = suppressedUI ? "1" : "0";
+            Helper = Process.Start(start);
+            Helper.OutputDataReceived += (sender, e) => { if (e.Data != null) _printed.Add(e.Data); };
+            Helper.BeginOutputReadLine();
+
+            if (_toHelper != null)
+            {
+                Assert.True(_toHelper.WaitForConnectionAsync().Wait(Limit), "the helper did not connect");
+                Assert.True(_fromHelper.WaitForConnectionAsync().Wait(Limit), "the helper did not connect");
+                new Thread(readStatus) { IsBackground = true }.Start();
+            }
+        }
+
+        public string LogFolder
+        {
+            get { return Path.Combine(_home, "ELVAVEL_UC_Device_Manager"); }
+        }
+
+        public void StartIM()
+        {
+            string path = Path.Combine(_home, _imName);
+            if (!File.Exists(path))
+            {
+                File.Copy("/bin/sleep", path);
+            }
+            _im = start(path, "600");
+        }
+
+        public void StopIM()
+        {
+            _im.Kill();
+            _im.WaitForExit();
+        }
+
+        /// <summary>A command from the management application.</summary>
+        public void Send(string command)
+        {
+            byte[] line = System.Text.Encoding.UTF8.GetBytes(command + "\n");
+            _toHelper.Write(line, 0, line.Length);
+            _toHelper.Flush();
+        }
+
+        /// <summary>A line for the call client's stand-in; returns once the stand-in has applied it.</summary>
+        public string Type(string line)
+        {
+            Helper.StandardInput.WriteLine(line);
+            Helper.StandardInput.Flush();
+            string printed;
+            Assert.True(_printed.TryTake(out printed, Limit), "the stand-in did not answer '" + line + "'");
+            return printed;
+        }
+
+        /// <summary>Takes status lines until one starts with the given text, and returns it.</summary>
+        public string Expect(string start)
+        {
+            string status;
+            do
+            {
+                Assert.True(_status.TryTake(out status, Limit),
+                    "no status '" + start + "' within the time limit; seen: " + string.Join(" | ", Seen));
+                Seen.Add(status);
+            }
+            while (!status.StartsWith(start));
+            return status;
+        }
+
+        public void ClosePipes()
+        {
+            _toHelper.Close();
+            _fromHelper.Close();
+        }
+
+        public bool Exited(int milliseconds)
+        {
+            return Helper.WaitForExit(milliseconds);
+        }
+
+        private void readStatus()
+        {
+            var reader = new StreamReader(_fromHelper);
+            var status = new System.Text.StringBuilder();
+            int c;
+            try
+            {
+                while ((c = reader.Read()) != -1)
+                {
+                    if (c == 0)
+                    {
+                        _status.Add(status.ToString());
+                        status.Clear();
+                    }
+                    else
+                    {
+                        status.Append((char)c);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_toHelper != null)
+            {
+                ClosePipes();
+            }
+            if (!Helper.WaitForExit(10000))
+            {
+                Helper.Kill();
+            }
+            if (_im != null && !_im.HasExited)
+            {
+                StopIM();
+            }
+            Directory.Delete(_home, true);
+        }
+
+        /// <summary>
+        /// Started without the management application's pipes: the helper shows its message, which the
+        /// test answers with Return, and then closes.
+        /// </summary>
+        private static Process start(string file, string arguments)
+        {
+            return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false });
+        }
+
+        public static void AssertClosesWithoutServer(string exe, string imName)
+        {
+            using (var run = new HelperRun(exe, imName, null, null))
+            {
+                var search = start("timeout", "20 xdotool search --sync --name ^OK$");
+                search.WaitForExit();
+                Assert.Equal(0, search.ExitCode);
+                Assert.False(run.Exited(500), "closed before its message was answered");
+                start("xdotool", "key Return").WaitForExit();
+                Assert.True(run.Exited(10000), "did not close");
+            }
+        }
+    }
+}
