@@ -44,9 +44,10 @@ namespace CtiServer
                     break;
                 }
             }
+            // The helper closes its ends when its command pipe closes, which ends the reader.
             toHelper.Close();
+            reader.Join(10000);
             fromHelper.Close();
-            reader.Join(1000);
             return 0;
         }
 

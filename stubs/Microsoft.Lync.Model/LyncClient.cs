@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model.Conversation.AudioVideo;
@@ -97,8 +98,10 @@ namespace Microsoft.Lync.Model
 
         private void readOtherSide()
         {
+            // Read as a plain stream: Mono's terminal reader holds a lock that keeps the process from exiting.
+            var input = new StreamReader(Console.OpenStandardInput());
             String line;
-            while ((line = Console.In.ReadLine()) != null)
+            while ((line = input.ReadLine()) != null)
             {
                 String command = line.Trim();
                 Post(() => Console.WriteLine(apply(command)));
@@ -187,7 +190,6 @@ namespace Microsoft.Lync.Model.Conversation
     public class ModalityPropertyChangedEventArgs : EventArgs
     {
         public ModalityProperty Property { get; internal set; }
-        public object Value { get; internal set; }
     }
 
     public class ConversationManager
@@ -365,7 +367,7 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
             Properties[property] = value;
             if (AVModalityPropertyChanged != null)
             {
-                AVModalityPropertyChanged(this, new ModalityPropertyChangedEventArgs { Property = property, Value = value });
+                AVModalityPropertyChanged(this, new ModalityPropertyChangedEventArgs { Property = property });
             }
         }
     }

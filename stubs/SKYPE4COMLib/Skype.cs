@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -154,8 +155,10 @@ namespace SKYPE4COMLib
 
         private void readOtherSide()
         {
+            // Read as a plain stream: Mono's terminal reader holds a lock that keeps the process from exiting.
+            var input = new StreamReader(Console.OpenStandardInput());
             string line;
-            while ((line = Console.In.ReadLine()) != null)
+            while ((line = input.ReadLine()) != null)
             {
                 string command = line.Trim();
                 post(() => Console.WriteLine(apply(command)));
