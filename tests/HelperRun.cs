@@ -56,7 +56,8 @@ namespace UCClients.Tests
             start.EnvironmentVariables["XDG_DATA_HOME"] = _home;
             start.EnvironmentVariables["LYNC_UI_SUPPRESSION"] = suppressedUI ? "1" : "0";
             Helper = Process.Start(start);
-            Helper.OutputDataReceived += (sender, e) => { if (e.Data != null) _printed.Add(e.Data); };
+            // The Skype helper prints debug lines of its own; only the stand-in's answers count.
+            Helper.OutputDataReceived += (sender, e) => { if (e.Data != null && !e.Data.StartsWith("DEBUG:")) _printed.Add(e.Data); };
             Helper.BeginOutputReadLine();
 
             if (_toHelper != null)

@@ -150,6 +150,9 @@ namespace UCClients.Tests
         {
             using (var run = startInCall())
             {
+                // The status is logged after it is sent: read the log once the helper has ended.
+                run.ClosePipes();
+                Assert.True(run.Exited(10000));
                 string log = File.ReadAllText(Path.Combine(run.LogFolder, "Lync.log"));
                 Assert.Contains("Received a 'pickup' command from Management application.", log);
                 Assert.Contains(" " + InProgress, log);
