@@ -127,6 +127,13 @@ namespace UCClients.Tests
             _fromHelper.Close();
         }
 
+        /// <summary>The management application goes away: the helper must end.</summary>
+        public void CloseAndAwaitExit()
+        {
+            ClosePipes();
+            Assert.True(Exited(10000), "did not exit once the pipes closed");
+        }
+
         public bool Exited(int milliseconds)
         {
             return Helper.WaitForExit(milliseconds);

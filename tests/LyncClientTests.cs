@@ -140,8 +140,7 @@ namespace UCClients.Tests
             using (var run = start(lyncRunning: false))
             {
                 run.Expect("Application not started.");
-                run.ClosePipes();
-                Assert.True(run.Exited(10000));
+                run.CloseAndAwaitExit();
             }
         }
 
@@ -151,8 +150,7 @@ namespace UCClients.Tests
             using (var run = startInCall())
             {
                 // The status is logged after it is sent: read the log once the helper has ended.
-                run.ClosePipes();
-                Assert.True(run.Exited(10000));
+                run.CloseAndAwaitExit();
                 string log = File.ReadAllText(Path.Combine(run.LogFolder, "Lync.log"));
                 Assert.Contains("Received a 'pickup' command from Management application.", log);
                 Assert.Contains(" " + InProgress, log);

@@ -132,8 +132,7 @@ namespace UCClients.Tests
             using (var run = start(false))
             {
                 run.Expect("Application not started.");
-                run.ClosePipes();
-                Assert.True(run.Exited(10000));
+                run.CloseAndAwaitExit();
             }
         }
 
@@ -143,8 +142,7 @@ namespace UCClients.Tests
             using (var run = startInCall())
             {
                 // The status is logged after it is sent: read the log once the helper has ended.
-                run.ClosePipes();
-                Assert.True(run.Exited(10000));
+                run.CloseAndAwaitExit();
                 string log = File.ReadAllText(Path.Combine(run.LogFolder, "Skype.log"));
                 Assert.Contains("Received a 'pickup' command from Management application.", log);
                 Assert.Contains(" " + InProgress, log);
