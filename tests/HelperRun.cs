@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
@@ -133,6 +134,47 @@ namespace UCClients.Tests
             ClosePipes();
             Assert.True(Exited(10000), "did not exit once the pipes closed");
         }
+
+        /// <summary>
+        /// The helper's window is closed, as a window manager closes it (WM_DELETE_WINDOW): the helper
+        /// must end, and without an error.
+        /// </summary>
+        public void CloseWindowAndAwaitExit(string title)
+        {
+            var search = new Process { StartInfo = new ProcessStartInfo("timeout", "20 xdotool search --sync --name \"^" + title + "$\"")
+                { UseShellExecute = false, RedirectStandardOutput = true } };
+            search.Start();
+            var message = new XClientMessageEvent { type = 33, window = new IntPtr(long.Parse(search.StandardOutput.ReadLine())), format = 32 };
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            message.message_type = XInternAtom(display, "WM_PROTOCOLS", false);
+            message.data0 = XInternAtom(display, "WM_DELETE_WINDOW", false);
+            XSendEvent(display, message.window, false, IntPtr.Zero, ref message);
+            XCloseDisplay(display);
+            Assert.True(Exited(10000), "did not exit once its window closed");
+            Assert.Equal(0, Helper.ExitCode);
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 192)]
+        private struct XClientMessageEvent
+        {
+            public int type;
+            public IntPtr serial;
+            public bool send_event;
+            public IntPtr display;
+            public IntPtr window;
+            public IntPtr message_type;
+            public int format;
+            public IntPtr data0;
+        }
+
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")]
+        private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XClientMessageEvent e);
+        [DllImport("libX11.so.6")]
+        private static extern int XCloseDisplay(IntPtr display);
 
         public bool Exited(int milliseconds)
         {

@@ -57,10 +57,14 @@ namespace UCClients.Tests
                 run.Expect("Application not started.");
                 run.StartIM();
                 run.Expect(Idle);
+                run.Type("ring");
+                run.Expect(Ringing);
                 run.StopIM();
                 run.Expect("Application not started.");
                 run.StartIM();
                 run.Expect(Idle);
+                // A call that is there when the helper attaches is reported too.
+                run.Expect(Ringing);
             }
         }
 
@@ -135,12 +139,18 @@ namespace UCClients.Tests
         }
 
         [Fact]
-        public void L9_ExitsWhenPipesClose_WhileLyncIsNotRunning()
+        public void L9_ExitsWhenPipesOrWindowClose_WhileLyncIsNotRunning()
         {
             using (var run = start(lyncRunning: false))
             {
                 run.Expect("Application not started.");
                 run.CloseAndAwaitExit();
+            }
+            // Its window closed, it closes the pipes and ends as well.
+            using (var run = start(lyncRunning: false))
+            {
+                run.Expect("Application not started.");
+                run.CloseWindowAndAwaitExit("Lync Client");
             }
         }
 

@@ -127,12 +127,18 @@ namespace UCClients.Tests
         }
 
         [Fact]
-        public void K8_ExitsWhenPipesClose()
+        public void K8_ExitsWhenPipesOrWindowClose()
         {
             using (var run = start(false))
             {
                 run.Expect("Application not started.");
                 run.CloseAndAwaitExit();
+            }
+            // Its window closed, it closes the pipes and ends as well.
+            using (var run = start(true))
+            {
+                run.Expect(Idle);
+                run.CloseWindowAndAwaitExit("SkypeClient");
             }
         }
 

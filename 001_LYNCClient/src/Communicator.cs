@@ -77,8 +77,8 @@ namespace LYNCClient
         }
 
         /// <summary>
-        /// Runs until ReadLine returns null, which happens when the server closes its end;
-        /// listeners are invoked on this background thread.
+        /// Runs until ReadLine returns null, which happens when the server closes its end, or until
+        /// the pipe is closed or broken; listeners are invoked on this background thread.
         /// </summary>
         private void readThread(Object data)
         {
@@ -106,6 +106,12 @@ namespace LYNCClient
                 }
                 catch (Exception e)
                 {
+                    // A closed or broken pipe throws on every read, so the loop ends there as it does
+                    // when the server closes its end.
+                    if (!readPipeClient.IsConnected)
+                    {
+                        break;
+                    }
                 }
             }
 

@@ -97,6 +97,11 @@ namespace LYNCClient
                 client.ConversationManager.ConversationRemoved += new EventHandler<ConversationManagerEventArgs>(ConversationManager_ConversationRemoved);
                 // Call method for updating status on client
                 updateStatus();
+                // Calls already there when the helper attaches get the same first scan as at sign-in.
+                if (client.State == ClientState.SignedIn && client.ConversationManager.Conversations.Count > 0)
+                {
+                    sendCurrentStatus(false, true);
+                }
             }
 
             return true;
@@ -318,9 +323,9 @@ namespace LYNCClient
         {
             AVModality m = (AVModality)sender;
 
-            // Only calls that move from Joining to Connected are tracked here; other calls are
-            // added during the sign-in scan.
-            if (e.NewState == ModalityState.Connected && e.OldState == ModalityState.Joining)
+            // Every call that gets connected is tracked here, whether it was placed or answered;
+            // calls that existed before sign-in are added during the sign-in scan.
+            if (e.NewState == ModalityState.Connected)
             {
                 if (_activeConversations.IndexOf(m.Conversation) == -1)
                 {
@@ -351,6 +356,11 @@ namespace LYNCClient
                 client.StateChanged -= new EventHandler<ClientStateChangedEventArgs>(client_StateChanged);
                 client.ClientDisconnected -= new EventHandler(client_ClientDisconnected);
             }
+            // Closing the pipes ends the read thread, which would otherwise keep the process alive;
+            // its handlers are removed first, so it invokes nothing on the closed form.
+            _communicator.OnReceivedCommandFromServer -= new Communicator.ReceivedCommandFromServer(onReceiveCommandFromServer);
+            _communicator.OnServerDisconnected -= new Communicator.ServerDisconnected(onServerDisconnected);
+            _communicator.destroyChannel();
         }
 
         private void addLog(String strLog)

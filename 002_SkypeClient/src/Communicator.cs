@@ -84,7 +84,7 @@ namespace SkypeClient
         /// Start thread that receive data from CTI application
         public void startReadThread()
         {
-            // A foreground thread, so the process keeps running until ReadLine returns null.
+            // A foreground thread, so the process keeps running until the pipe closes.
             Thread readThread = new Thread(new ParameterizedThreadStart(this.readThread));
             readThread.Start();
         }
@@ -130,7 +130,7 @@ namespace SkypeClient
                 try
                 {
                     String strCommand = InStream.ReadLine();
-                    // Null means the server closed its end; that is the only way out of this loop.
+                    // Null means the server closed its end.
                     if (strCommand == null)
                         break;
 
@@ -147,6 +147,9 @@ namespace SkypeClient
                 }
                 catch (Exception)
                 {
+                    // A closed or broken pipe throws on every read, so the loop ends there too.
+                    if (!readPipeClient.IsConnected)
+                        break;
                 }
             }
 

@@ -17,6 +17,8 @@ namespace SkypeClient
         private Agent _agent;
 
         private Skype _skype;
+        /// Fires once after a mute notification; kept here so it is not collected before it fires.
+        private System.Threading.Timer _muteTimer;
 
         public Form1()
         {
@@ -192,7 +194,9 @@ namespace SkypeClient
                     TimerCallback tcbStart = new TimerCallback(sendTimerCallback);
                     // Fires once after 10 ms (period -1). The status is then read on the UI thread
                     // rather than inside the event.
-                    System.Threading.Timer timer1 = new System.Threading.Timer(tcbStart, null, 10, -1);
+                    if (_muteTimer != null)
+                        _muteTimer.Dispose();
+                    _muteTimer = new System.Threading.Timer(tcbStart, null, 10, -1);
                 }
             }
         }
@@ -591,6 +595,10 @@ namespace SkypeClient
 
         private void Form1_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
+            // The pipe handlers are removed first, so the read thread, which ends on the closed
+            // pipe, invokes nothing on the closed form.
+            _communicator.OnReceivedCommandFromServer -= new Communicator.ReceivedCommandFromServer(onReceiveCommandFromServer);
+            _communicator.OnServerDisconnected -= new Communicator.ServerDisconnected(onServerDisconnected);
             _communicator.destroyChannel();
         }
 

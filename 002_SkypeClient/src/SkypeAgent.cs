@@ -21,9 +21,9 @@ namespace SkypeClient
 
         private void parseCalls(string strResponse)
         {
-            // Assumes "CALLS" is followed by a space; a bare "CALLS" makes Substring throw. The
-            // split result is not used.
-            string strParams = strResponse.Substring("CALLS".Length + 1, strResponse.Length - "CALLS".Length - 1);
+            // Skips "CALLS" and the space after it; a bare "CALLS" gives no parameters. The split
+            // result is not used.
+            string strParams = strResponse.Substring(Math.Min("CALLS".Length + 1, strResponse.Length));
             String[] callList = strParams.Split(' ');
         }
 

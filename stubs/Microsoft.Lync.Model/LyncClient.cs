@@ -321,8 +321,7 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
 
         public void Accept()
         {
-            client.Post(() => Move(ModalityState.Notified, ModalityState.Joining));
-            client.Post(() => Move(ModalityState.Joining, ModalityState.Connected));
+            client.Post(() => Move(ModalityState.Notified, ModalityState.Connected));
         }
 
         public void Reject(ModalityDisconnectReason reason)
