@@ -82,7 +82,7 @@ namespace LYNCClient
         /// </summary>
         private void readThread(Object data)
         {
-            StreamReader reader = new StreamReader((Stream)readPipeClient);
+            StreamReader reader = new StreamReader(readPipeClient);
 
             while (true)
             {
@@ -162,7 +162,7 @@ namespace LYNCClient
             {
                 // The writer is not disposed, because disposing it would close the shared pipe
                 // stream.
-                var writeToClient = new StreamWriter((Stream)writePipeClient);
+                var writeToClient = new StreamWriter(writePipeClient);
                 writeToClient.Write(strString);
                 writeToClient.Write('\0');
                 writeToClient.Flush();

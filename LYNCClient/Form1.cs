@@ -218,8 +218,7 @@ namespace LYNCClient
 
                 if (m.State == ModalityState.Connected)
                 {
-                    bool b = (bool)m.Properties[ModalityProperty.AVModalityAudioCaptureMute];
-                    bMute &= b;
+                    bMute &= (bool)m.Properties[ModalityProperty.AVModalityAudioCaptureMute];
                 }
 
                 // Conversations added before sign-in never passed through ConversationAdded, so
@@ -342,8 +341,7 @@ namespace LYNCClient
 
         private void ConversationManager_ConversationRemoved(object sender, ConversationManagerEventArgs e)
         {
-            Conversation conversation = e.Conversation;
-            _activeConversations.Remove(conversation);
+            _activeConversations.Remove(e.Conversation);
             sendCurrentStatus(true);
         }
 

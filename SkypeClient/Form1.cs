@@ -414,11 +414,10 @@ namespace SkypeClient
         private void unhold()
         {
             int duration = -1;
-            Skype skype = _skype;
             Call longestCall = null;
             int confID = 0;
 
-            CallCollection calls = skype.ActiveCalls;
+            CallCollection calls = _skype.ActiveCalls;
             for (int i = 1; i <= calls.Count; i++)
             {
                 Call call = calls[i];
