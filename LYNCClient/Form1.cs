@@ -467,7 +467,7 @@ namespace LYNCClient
         private void pickup()
         {
             ConversationManager cm = client.ConversationManager;
-            AVModality inCommingCall = null;
+            AVModality incomingCall = null;
             foreach (Conversation c in cm.Conversations)
             {
                 AVModality m = (AVModality)c.Modalities[ModalityTypes.AudioVideo];
@@ -478,15 +478,15 @@ namespace LYNCClient
                     return;
                 }
                 // Only the first ringing call found is answered.
-                if (inCommingCall == null && m.State == ModalityState.Notified)
+                if (incomingCall == null && m.State == ModalityState.Notified)
                 {
-                    inCommingCall = m;
+                    incomingCall = m;
                 }
             }
 
-            if (inCommingCall != null)
+            if (incomingCall != null)
             {
-                inCommingCall.Accept();
+                incomingCall.Accept();
             }
         }
 

@@ -124,12 +124,12 @@ namespace SkypeClient
         {
             // Incoming commands are newline-delimited, while outgoing strings are NUL-delimited in
             // sendStringToChannel.
-            StreamReader InStream = new StreamReader(readPipeClient);
+            StreamReader inStream = new StreamReader(readPipeClient);
             while (true)
             {
                 try
                 {
-                    String strCommand = InStream.ReadLine();
+                    String strCommand = inStream.ReadLine();
                     // Null means the server closed its end.
                     if (strCommand == null)
                         break;

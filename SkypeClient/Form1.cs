@@ -78,7 +78,7 @@ namespace SkypeClient
         {
             // Once any status has been sent, this stays true, so the thread sends at most one
             // status message.
-            bool first = false;
+            bool bStatusSent = false;
             String strCurrentStatus = "";
 
             while (true)
@@ -98,12 +98,12 @@ namespace SkypeClient
                     _communicator.logger("Application not started.");
                     // Suppressed if the same status was already sent, including by another polling
                     // thread.
-                    if (!first && _strPrevStatus != strCurrentStatus)
+                    if (!bStatusSent && _strPrevStatus != strCurrentStatus)
                     {
                         _communicator.sendStringToChannel(strCurrentStatus);
                         _communicator.logger(strCurrentStatus);
                         _strPrevStatus = strCurrentStatus;
-                        first = true;
+                        bStatusSent = true;
                     }
                     Thread.Sleep(3000);
                     continue;
@@ -117,12 +117,12 @@ namespace SkypeClient
                     
                     strCurrentStatus = "Not logged in.";
                     _communicator.logger("Not Logged in.");
-                    if (!first && _strPrevStatus != strCurrentStatus)
+                    if (!bStatusSent && _strPrevStatus != strCurrentStatus)
                     {
                         _communicator.sendStringToChannel(strCurrentStatus);
                         _communicator.logger(strCurrentStatus);
                         _strPrevStatus = strCurrentStatus;
-                        first = true;
+                        bStatusSent = true;
                     }
                     Thread.Sleep(3000);
                     continue;
@@ -135,12 +135,12 @@ namespace SkypeClient
                 // attaching.
                 strCurrentStatus = "FINISHED, OFF_HOLD, MUTE OFF";
                 _communicator.logger("STATUS: " + strCurrentStatus);
-                if (!first && _strPrevStatus != strCurrentStatus)
+                if (!bStatusSent && _strPrevStatus != strCurrentStatus)
                 {
                     _communicator.sendStringToChannel(strCurrentStatus);
                     _communicator.logger(strCurrentStatus);
                     _strPrevStatus = strCurrentStatus;
-                    first = true;
+                    bStatusSent = true;
                 }
 
                 // Attach skype.
@@ -414,7 +414,7 @@ namespace SkypeClient
         private void unhold()
         {
             int duration = -1;
-            Call longestCall = null;
+            Call shortestCall = null;
             int confID = 0;
 
             CallCollection calls = _skype.ActiveCalls;
@@ -427,17 +427,17 @@ namespace SkypeClient
                     if (duration == -1 || call.Duration < duration)
                     {
                         duration = call.Duration;
-                        longestCall = call;
+                        shortestCall = call;
                     }
                 }
             }
-            if (longestCall == null)
+            if (shortestCall == null)
             {
                 return;
             }
             // A ConferenceId of 0 means the call is not in a conference, so matching falls back to
             // the call Id.
-            confID = longestCall.ConferenceId;
+            confID = shortestCall.ConferenceId;
 
             for (int i = 1; i <= calls.Count; i++)
             {
@@ -451,7 +451,7 @@ namespace SkypeClient
                 }
                 else if (confID == 0)
                 {
-                    isInSameConf = call.Id == longestCall.Id;
+                    isInSameConf = call.Id == shortestCall.Id;
                 }
 
                 if (!isInSameConf)
@@ -478,7 +478,7 @@ namespace SkypeClient
                 }
                 else if (confID == 0)
                 {
-                    if (call.Id == longestCall.Id)
+                    if (call.Id == shortestCall.Id)
                     {
                         if (call.Status == TCallStatus.clsLocalHold)
                         {
