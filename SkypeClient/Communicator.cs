@@ -32,13 +32,13 @@ namespace SkypeClient
             try
             {
                 // Read Named-Pipe Client
-                readPipeClient = new NamedPipeClientStream("MySkypeReceive");
+                readPipeClient = new NamedPipeClientStream(Consts.ReadPipeName);
                 // Connect waits at most 5000 ms for the server; a timeout or any other failure
                 // makes the method return false.
                 readPipeClient.Connect(5000);
 
                 // Write Named-Pipe Client
-                writePipeClient = new NamedPipeClientStream("MySkypeSend");
+                writePipeClient = new NamedPipeClientStream(Consts.WritePipeName);
                 // If the read pipe connected but this one fails, false is returned and the read
                 // pipe stays open.
                 writePipeClient.Connect(5000);

@@ -1,7 +1,7 @@
 namespace SkypeClient
 {
     /// <summary>
-    /// Must match the literal pipe names used in Communicator.createChannel.
+    /// Names are from this client's side: it reads from ReadPipeName.
     /// </summary>
     public class Consts
     {

@@ -191,12 +191,11 @@ namespace SkypeClient
                 // command sent from here.
                 if (strCommandMessage.Length == 0)
                 {
-                    TimerCallback tcbStart = new TimerCallback(sendTimerCallback);
-                    // Fires once after 10 ms (period -1). The status is then read on the UI thread
+                    // Fires once after 10 ms (no period). The status is then read on the UI thread
                     // rather than inside the event.
                     if (_muteTimer != null)
                         _muteTimer.Dispose();
-                    _muteTimer = new System.Threading.Timer(tcbStart, null, 10, -1);
+                    _muteTimer = new System.Threading.Timer(sendTimerCallback, null, 10, Timeout.Infinite);
                 }
             }
         }
