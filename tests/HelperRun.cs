@@ -141,10 +141,7 @@ namespace UCClients.Tests
         /// </summary>
         public void CloseWindowAndAwaitExit(string title)
         {
-            var search = new Process { StartInfo = new ProcessStartInfo("timeout", "20 xdotool search --sync --name \"^" + title + "$\"")
-                { UseShellExecute = false, RedirectStandardOutput = true } };
-            search.Start();
-            var message = new XClientMessageEvent { type = 33, window = new IntPtr(long.Parse(search.StandardOutput.ReadLine())), format = 32 };
+            var message = new XClientMessageEvent { type = 33, window = AwaitWindow(title), format = 32 };
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             message.message_type = XInternAtom(display, "WM_PROTOCOLS", false);
             message.data0 = XInternAtom(display, "WM_DELETE_WINDOW", false);
@@ -152,6 +149,18 @@ namespace UCClients.Tests
             XCloseDisplay(display);
             Assert.True(Exited(10000), "did not exit once its window closed");
             Assert.Equal(0, Helper.ExitCode);
+        }
+
+        /// <summary>
+        /// Waits for the helper's window. Under Mono a command that comes before the window is made runs on
+        /// the pipe's thread, beside the form's loading, and can be lost.
+        /// </summary>
+        public IntPtr AwaitWindow(string title)
+        {
+            var search = new Process { StartInfo = new ProcessStartInfo("timeout", "20 xdotool search --sync --name \"^" + title + "$\"")
+                { UseShellExecute = false, RedirectStandardOutput = true } };
+            search.Start();
+            return new IntPtr(long.Parse(search.StandardOutput.ReadLine()));
         }
 
         [StructLayout(LayoutKind.Sequential, Size = 192)]

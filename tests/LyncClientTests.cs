@@ -131,6 +131,7 @@ namespace UCClients.Tests
             using (var run = start())
             {
                 run.Expect(Idle);
+                run.AwaitWindow("Lync Client");
                 run.Send("get status");
                 run.Expect(Idle);
                 run.Send("get status");
