@@ -155,12 +155,14 @@ namespace UCClients.Tests
         /// Waits for the helper's window. Under Mono a command that comes before the window is made runs on
         /// the pipe's thread, beside the form's loading, and can be lost.
         /// </summary>
-        public IntPtr AwaitWindow(string title)
+        public static IntPtr AwaitWindow(string title)
         {
             var search = new Process { StartInfo = new ProcessStartInfo("timeout", "20 xdotool search --sync --name \"^" + title + "$\"")
                 { UseShellExecute = false, RedirectStandardOutput = true } };
             search.Start();
-            return new IntPtr(long.Parse(search.StandardOutput.ReadLine()));
+            string window = search.StandardOutput.ReadLine();
+            Assert.True(window != null, "no window '" + title + "' within the time limit");
+            return new IntPtr(long.Parse(window));
         }
 
         [StructLayout(LayoutKind.Sequential, Size = 192)]
@@ -232,22 +234,20 @@ namespace UCClients.Tests
             Directory.Delete(_home, true);
         }
 
-        /// <summary>
-        /// Started without the management application's pipes: the helper shows its message, which the
-        /// test answers with Return, and then closes.
-        /// </summary>
         private static Process start(string file, string arguments)
         {
             return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false });
         }
 
+        /// <summary>
+        /// Started without the management application's pipes: the helper shows its message, which the
+        /// test answers with Return, and then closes.
+        /// </summary>
         public static void AssertClosesWithoutServer(string exe, string imName)
         {
             using (var run = new HelperRun(exe, imName, null, null))
             {
-                var search = start("timeout", "20 xdotool search --sync --name ^OK$");
-                search.WaitForExit();
-                Assert.Equal(0, search.ExitCode);
+                AwaitWindow("OK");
                 Assert.False(run.Exited(500), "closed before its message was answered");
                 start("xdotool", "key Return").WaitForExit();
                 Assert.True(run.Exited(10000), "did not close");

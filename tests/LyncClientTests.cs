@@ -131,7 +131,7 @@ namespace UCClients.Tests
             using (var run = start())
             {
                 run.Expect(Idle);
-                run.AwaitWindow("Lync Client");
+                HelperRun.AwaitWindow("Lync Client");
                 run.Send("get status");
                 run.Expect(Idle);
                 run.Send("get status");
