@@ -28,12 +28,13 @@ namespace UCClients.Tests
         private readonly BlockingCollection<string> _status = new BlockingCollection<string>();
         private readonly BlockingCollection<string> _printed = new BlockingCollection<string>();
         private Process _im;
+        private IntPtr _window;
 
         public readonly Process Helper;
         /// <summary>Every status line taken so far, in order.</summary>
         public readonly List<string> Seen = new List<string>();
 
-        public HelperRun(string exe, string imName, string readPipe, string writePipe, bool imRunning = true, bool suppressedUI = false)
+        public HelperRun(string exe, string title, string imName, string readPipe, string writePipe, bool imRunning = true, bool suppressedUI = false)
         {
             _imName = imName;
             Directory.CreateDirectory(LogFolder);
@@ -66,6 +67,9 @@ namespace UCClients.Tests
                 Assert.True(_toHelper.WaitForConnectionAsync().Wait(Limit), "the helper did not connect");
                 Assert.True(_fromHelper.WaitForConnectionAsync().Wait(Limit), "the helper did not connect");
                 new Thread(readStatus) { IsBackground = true }.Start();
+                // Under Mono a command or a close that comes before the window is made runs on the pipe's
+                // thread, beside the form's loading, and can be lost; so the test waits for the window.
+                _window = AwaitWindow(title);
             }
         }
 
@@ -139,9 +143,9 @@ namespace UCClients.Tests
         /// The helper's window is closed, as a window manager closes it (WM_DELETE_WINDOW): the helper
         /// must end, and without an error.
         /// </summary>
-        public void CloseWindowAndAwaitExit(string title)
+        public void CloseWindowAndAwaitExit()
         {
-            var message = new XClientMessageEvent { type = 33, window = AwaitWindow(title), format = 32 };
+            var message = new XClientMessageEvent { type = 33, window = _window, format = 32 };
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             message.message_type = XInternAtom(display, "WM_PROTOCOLS", false);
             message.data0 = XInternAtom(display, "WM_DELETE_WINDOW", false);
@@ -151,11 +155,8 @@ namespace UCClients.Tests
             Assert.Equal(0, Helper.ExitCode);
         }
 
-        /// <summary>
-        /// Waits for the helper's window. Under Mono a command that comes before the window is made runs on
-        /// the pipe's thread, beside the form's loading, and can be lost.
-        /// </summary>
-        public static IntPtr AwaitWindow(string title)
+        /// <summary>Waits for a window of the helper's, by its title.</summary>
+        private static IntPtr AwaitWindow(string title)
         {
             var search = new Process { StartInfo = new ProcessStartInfo("timeout", "20 xdotool search --sync --name \"^" + title + "$\"")
                 { UseShellExecute = false, RedirectStandardOutput = true } };
@@ -245,7 +246,7 @@ namespace UCClients.Tests
         /// </summary>
         public static void AssertClosesWithoutServer(string exe, string imName)
         {
-            using (var run = new HelperRun(exe, imName, null, null))
+            using (var run = new HelperRun(exe, null, imName, null, null))
             {
                 AwaitWindow("OK");
                 Assert.False(run.Exited(500), "closed before its message was answered");

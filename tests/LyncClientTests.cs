@@ -12,7 +12,7 @@ namespace UCClients.Tests
 
         private static HelperRun start(bool lyncRunning = true, bool suppressedUI = false)
         {
-            return new HelperRun("LYNCClient.exe", "lync", LYNCClient.Consts.ReadPipeName, LYNCClient.Consts.WritePipeName,
+            return new HelperRun("LYNCClient.exe", "Lync Client", "lync", LYNCClient.Consts.ReadPipeName, LYNCClient.Consts.WritePipeName,
                 lyncRunning, suppressedUI);
         }
 
@@ -131,7 +131,6 @@ namespace UCClients.Tests
             using (var run = start())
             {
                 run.Expect(Idle);
-                HelperRun.AwaitWindow("Lync Client");
                 run.Send("get status");
                 run.Expect(Idle);
                 run.Send("get status");
@@ -151,7 +150,7 @@ namespace UCClients.Tests
             using (var run = start(lyncRunning: false))
             {
                 run.Expect("Application not started.");
-                run.CloseWindowAndAwaitExit("Lync Client");
+                run.CloseWindowAndAwaitExit();
             }
         }
 

@@ -13,7 +13,7 @@ namespace UCClients.Tests
 
         private static HelperRun start(bool skypeRunning)
         {
-            return new HelperRun("SkypeClient.exe", "Skype", SkypeClient.Consts.ReadPipeName, SkypeClient.Consts.WritePipeName, skypeRunning);
+            return new HelperRun("SkypeClient.exe", "SkypeClient", "Skype", SkypeClient.Consts.ReadPipeName, SkypeClient.Consts.WritePipeName, skypeRunning);
         }
 
         /// <summary>Attached: the polling thread's status, then the one sent on attaching.</summary>
@@ -138,7 +138,7 @@ namespace UCClients.Tests
             using (var run = start(true))
             {
                 run.Expect(Idle);
-                run.CloseWindowAndAwaitExit("SkypeClient");
+                run.CloseWindowAndAwaitExit();
             }
         }
 
